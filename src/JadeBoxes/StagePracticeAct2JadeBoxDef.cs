@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LBoL.ConfigData;
-using LBoL.EntityLib.JadeBoxes.Basic;
 using LBoL.Core;
 using LBoLEntitySideloader;
 using LBoLEntitySideloader.Attributes;
