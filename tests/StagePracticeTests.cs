@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using AddWatermark;
 using BepInEx;
@@ -75,28 +76,40 @@ public class StagePracticeTests
         Assert.False(CoroutineRunner.StepFrame());
     }
 
-    [Fact]
-    public void TheFirstOfferLeadsWithAnotherCharactersExhibitAndNeverHoldsOneThePlayerHas()
+    // Every exhibit of four colours held and one left of each other colour: a round must pass over the colours
+    // with none left, in Act 3 and 4 the one that the player took from in the round before among them.
+    [Theory]
+    [InlineData("StagePracticeAct2JadeBox")]
+    [InlineData("StagePracticeAct3JadeBox")]
+    [InlineData("StagePracticeAct4JadeBox")]
+    public void TheOffersLeadWithAnotherCharactersExhibitAndNeverHoldOneThePlayerHas(string jadeBox)
     {
         foreach (ulong seed in new ulong[] { 1, 2, 3 })
         {
-            var gameRun = NewRun("StagePracticeAct2JadeBox", seed, "Marisa");
-            // Two of the three owner-less shining exhibits of each colour.
+            var gameRun = NewRun(jadeBox, seed, "Marisa");
+            // All three owner-less shining exhibits of the first four colours, two of the others.
             var held = Library.EnumerateExhibitTypes()
                 .Where(tc => tc.Item2.Rarity == Rarity.Shining && tc.Item2.Owner == null)
                 .GroupBy(tc => tc.Item2.BaseManaColor)
-                .SelectMany(colour => colour.Take(2))
+                .SelectMany((colour, i) => colour.Take(i < 4 ? 3 : 2))
                 .Select(tc => Library.CreateExhibit(tc.Item1))
                 .ToList();
             gameRun.Player.Exhibits.AddRange(held);
+            var offeredAndHeld = new List<string>();
+            GameMaster.Log = line =>
+            {
+                if (line.StartsWith("exhibits offered: "))
+                    offeredAndHeld.AddRange(line.Substring(18).Split(", ").Where(id => gameRun.Player.Exhibits.Any(e => e.Id == id)));
+            };
 
             GameMaster.StartGameRun(gameRun);
             var offered = gameRun.CurrentStation.Rewards.Select(reward => reward.Exhibit).ToList();
+            GameMaster.Play();
+            GameMaster.Log = null;
 
             Assert.Equal(3, offered.Count);
             Assert.Contains(offered[0].Config.Owner, new[] { "Reimu", "Sakuya", "Cirno" });
-            Assert.DoesNotContain(offered, exhibit => held.Any(h => h.Id == exhibit.Id));
-            GameMaster.Play();
+            Assert.Empty(offeredAndHeld);
         }
     }
 

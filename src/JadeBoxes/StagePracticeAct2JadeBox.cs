@@ -144,9 +144,12 @@ namespace StagePractice.JadeBoxes
                 oc.Add(5, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Colorless) ? 0.0001f : 1f);
                 oc.Add(6, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Philosophy) ? 0.0001f : 1f);
                 oc.Add(7, (final.Any((Exhibit e) => e.Config.BaseManaColor == null)) ? 0.0001f : 1f);
-                // Draws all eight indices without replacement in weighted order; only the first
-                // two are used when i == 1, the first three otherwise.
-                int[] selection = oc.SampleMany(base.GameRun.DebutRng, 8, true);
+                // Draws all eight indices without replacement in weighted order, then drops each
+                // colour whose list holds no exhibit the player lacks; only the first two of the rest
+                // are used when i == 1, the first three otherwise.
+                int[] selection = oc.SampleMany(base.GameRun.DebutRng, 8, true)
+                    .Where((int c) => new[] { shiningW, shiningU, shiningB, shiningR, shiningG, shiningC, shiningP, shiningX }[c]
+                        .Any((Type t) => !base.GameRun.Player.Exhibits.Any((Exhibit e) => e.GetType() == t))).ToArray();
                 // i == 1 gives two picks, so final ends with three exhibits, matching the three
                 // rewards added below.
                 for (int j = 0; j < (i == 1 ? 2 : 3); j++)
@@ -163,9 +166,8 @@ namespace StagePractice.JadeBoxes
                                 // drawing again from that colour's list.
                                 if (base.GameRun.Player.Exhibits.Any((Exhibit e) => e.Id == exhibit.Id))
                                 {
-                                    // If every exhibit of that colour is already owned, this
-                                    // retries forever; an empty colour list also reaches Sample
-                                    // with nothing to draw.
+                                    // The colour still holds an exhibit the player lacks (see
+                                    // selection), so the retries end.
                                     j--;
                                     continue;
                                 }

@@ -124,10 +124,12 @@ namespace StagePractice.JadeBoxes
 				rpw.Add(6, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Philosophy) ? 0.0001f : 1f);
 				rpw.Add(7, outputL.Any(e => e.Config.BaseManaColor == null) ? 0.0001f : 1f);
 
-				// Drawing all eight colour slots without repeats gives a random colour order; the
-				// loop below takes only the first two or three, so one round never offers two
-				// relics of the same colour.
-				var result2trng = rpw.SampleMany(base.GameRun.DebutRng, 8, true);
+				// Drawing all eight colour slots without repeats gives a random colour order, less
+				// the colours whose pool holds no relic the player lacks; the loop below takes only
+				// the first two or three, so one round never offers two relics of the same colour.
+				var result2trng = rpw.SampleMany(base.GameRun.DebutRng, 8, true)
+					.Where(c => new[] { shiningW, shiningU, shiningB, shiningR, shiningG, shiningC, shiningP, shiningX }[c]
+						.Any(t => !base.GameRun.Player.Exhibits.Any(e => e.GetType() == t))).ToArray();
 
 				// The first round already holds one relic from another character, so it needs two
 				// more; the second needs three. Either way the offer has exactly three, which the

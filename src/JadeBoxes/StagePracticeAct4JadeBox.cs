@@ -135,8 +135,11 @@ namespace StagePractice.JadeBoxes
                 orginalColor.Add(6, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Philosophy) ? 0.0001f : 1f);
                 orginalColor.Add(7, final.Any((Exhibit e) => e.Config.BaseManaColor == null) ? 0.0001f : 1f);
                 // Draws all eight color indices without repeats, so selection is a weighted random
-                // ordering. Only the first two or three entries are used.
-                int[] selection = orginalColor.SampleMany(GameRun.DebutRng, 8, true);
+                // ordering, less the colors whose pool holds no exhibit the player lacks. Only the
+                // first two or three entries are used.
+                int[] selection = orginalColor.SampleMany(GameRun.DebutRng, 8, true)
+                    .Where(c => new[] { shiningW, shiningU, shiningB, shiningR, shiningG, shiningC, shiningP, shiningX }[c]
+                        .Any(t => !GameRun.Player.Exhibits.Any(e => e.GetType() == t))).ToArray();
                 for (int j = 0, count = (i == 1) ? 2 : 3; j < count; j++)
                 {
                     switch (selection[j])
