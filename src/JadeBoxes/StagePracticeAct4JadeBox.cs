@@ -284,14 +284,14 @@ namespace StagePractice.JadeBoxes
             yield return new WaitUntil(() => num == 4);
             // Grants six elite-enemy exhibits from the current stage, plus a random extra drawn
             // from DebutRng.
-            for (int i = 0; i < 6 + GameRun.DebutRng.NextInt(0, 2); i++)
+            for (int i = 0, count = 6 + GameRun.DebutRng.NextInt(0, 2); i < count; i++)
             {
                 yield return GameRun.GainExhibitRunner(GameRun.CurrentStage.GetEliteEnemyExhibit());
             }
             yield return GameRun.GainExhibitRunner(Library.CreateExhibit<JingjieGanzhiyi>());
             // Offers twelve picks plus a random extra of three cards, using the enemy card rarity
             // table. None of them can be skipped.
-            for (int i = 0; i < 12 + GameRun.DebutRng.NextInt(0, 2); i++)
+            for (int i = 0, count = 12 + GameRun.DebutRng.NextInt(0, 2); i < count; i++)
             {
                 Card[] cardRoll = GameRun.RollCards(GameRun.CardRng, new CardWeightTable(RarityWeightTable.EnemyCard, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot), 3);
                 // Applies the run's upgrade-on-acquire flags before the cards are shown, so the
