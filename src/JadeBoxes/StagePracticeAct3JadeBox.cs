@@ -326,7 +326,7 @@ namespace StagePractice.JadeBoxes
 				{
 					richer = richer + 2;
 				}
-				SelectCardInteraction rh = new SelectCardInteraction(richer, richer, base.GameRun.BaseDeckWithOutUnremovable, 0);
+				SelectCardInteraction rh = new SelectCardInteraction(richer, richer, base.GameRun.BaseDeckWithOutUnremovable, SelectedCardHandling.DoNothing);
 				rh.CanCancel = false;
 				rh.Description = "Choose a card to transform.";
 				SelectCardInteraction interaction = rh;
@@ -351,7 +351,7 @@ namespace StagePractice.JadeBoxes
 				int upgher = base.GameRun.DebutRng.NextInt(4, 5);
 				// Only cards that can still be upgraded are offered, and the player must pick the
 				// full count.
-				SelectCardInteraction rn = new SelectCardInteraction(upgher, upgher, base.GameRun.BaseDeck.Where((Card card) => card.CanUpgrade), 0);
+				SelectCardInteraction rn = new SelectCardInteraction(upgher, upgher, base.GameRun.BaseDeck.Where((Card card) => card.CanUpgrade), SelectedCardHandling.DoNothing);
 				rn.CanCancel = false;
 				rn.Description = "Choose a card to upgrade.";
 				SelectCardInteraction interaction2 = rn;
@@ -370,7 +370,7 @@ namespace StagePractice.JadeBoxes
 					remover = remover + 2;
 				}
 				// Cards marked unremovable are left out of the choices.
-				SelectCardInteraction rp = new SelectCardInteraction(remover, remover, base.GameRun.BaseDeckWithOutUnremovable, 0);
+				SelectCardInteraction rp = new SelectCardInteraction(remover, remover, base.GameRun.BaseDeckWithOutUnremovable, SelectedCardHandling.DoNothing);
 				rp.CanCancel = false;
 				rp.Description = "Choose a card to remove.";
 				SelectCardInteraction interaction3 = rp;
