@@ -281,7 +281,7 @@ namespace StagePractice.JadeBoxes
                 // claiming still works and the check runs after it.
                 UiManager.GetPanel<RewardPanel>()._rewardWidgets.Do(delegate (RewardWidget rw)
                 {
-                    rw.Click = (Action)Delegate.Combine(rw.Click, (Action)delegate
+                    rw.Click += delegate
                     {
                         // With three rewards shown, the widget count drops to 2 or fewer after the
                         // first claim, so the panel closes and the rest are cleared: the player
@@ -291,7 +291,7 @@ namespace StagePractice.JadeBoxes
                             UiManager.GetPanel<RewardPanel>().Hide();
                             base.GameRun.CurrentStation.Rewards.Clear();
                         }
-                    });
+                    };
                 });
                 // Waits for the reward panel, then for any card display that a claimed exhibit may
                 // open, before moving on.

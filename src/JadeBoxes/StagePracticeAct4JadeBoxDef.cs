@@ -17,7 +17,7 @@ namespace StagePractice.JadeBoxes
         {
             // Other code looks this option up by this id string, so renaming it breaks those
             // references.
-            return (IdContainer)"StagePracticeAct4JadeBox";
+            return "StagePracticeAct4JadeBox";
         }
 
         public override LocalizationOption LoadLocalization()
