@@ -137,8 +137,7 @@ namespace StagePractice.JadeBoxes
 				var num = (y == 1 ? 2 : 3);
 				for (int td = 0; td < num; td++)
 				{
-					var itmw = result2trng[td];
-					switch (itmw)
+					switch (result2trng[td])
 					{
 						case 0:
 							var Wlist = shiningW.Select(t => Library.CreateExhibit(t));
@@ -281,10 +280,9 @@ namespace StagePractice.JadeBoxes
 				// and must take one.
 				Card[] cards2 = base.GameRun.RollCards(base.GameRun.CardRng, new CardWeightTable(RarityWeightTable.EnemyCard, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot), 3);
 				base.GameRun.UpgradeNewDeckCardOnFlags(cards2);
-				MiniSelectCardInteraction rd = new MiniSelectCardInteraction(cards2);
-				rd.Source = this;
-				rd.CanCancel = false;
-				MiniSelectCardInteraction interaction = rd;
+				MiniSelectCardInteraction interaction = new MiniSelectCardInteraction(cards2);
+				interaction.Source = this;
+				interaction.CanCancel = false;
 				yield return base.GameRun.InteractionViewer.View(interaction);
 				base.GameRun.AddDeckCards(new Card[]
 				{
@@ -299,10 +297,9 @@ namespace StagePractice.JadeBoxes
 				// Two further picks use only rare cards.
 				Card[] cards2 = base.GameRun.RollCards(base.GameRun.CardRng, new CardWeightTable(RarityWeightTable.OnlyRare, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot), 3);
 				base.GameRun.UpgradeNewDeckCardOnFlags(cards2);
-				MiniSelectCardInteraction rf = new MiniSelectCardInteraction(cards2);
-				rf.Source = this;
-				rf.CanCancel = false;
-				MiniSelectCardInteraction interaction = rf;
+				MiniSelectCardInteraction interaction = new MiniSelectCardInteraction(cards2);
+				interaction.Source = this;
+				interaction.CanCancel = false;
 				yield return base.GameRun.InteractionViewer.View(interaction);
 				base.GameRun.AddDeckCards(new Card[]
 				{
@@ -326,10 +323,9 @@ namespace StagePractice.JadeBoxes
 				{
 					richer = richer + 2;
 				}
-				SelectCardInteraction rh = new SelectCardInteraction(richer, richer, base.GameRun.BaseDeckWithOutUnremovable, SelectedCardHandling.DoNothing);
-				rh.CanCancel = false;
-				rh.Description = "Choose a card to transform.";
-				SelectCardInteraction interaction = rh;
+				SelectCardInteraction interaction = new SelectCardInteraction(richer, richer, base.GameRun.BaseDeckWithOutUnremovable, SelectedCardHandling.DoNothing);
+				interaction.CanCancel = false;
+				interaction.Description = "Choose a card to transform.";
 				yield return base.GameRun.InteractionViewer.View(interaction);
 				if (!interaction.IsCanceled)
 				{
@@ -351,10 +347,9 @@ namespace StagePractice.JadeBoxes
 				int upgher = base.GameRun.DebutRng.NextInt(4, 5);
 				// Only cards that can still be upgraded are offered, and the player must pick the
 				// full count.
-				SelectCardInteraction rn = new SelectCardInteraction(upgher, upgher, base.GameRun.BaseDeck.Where((Card card) => card.CanUpgrade), SelectedCardHandling.DoNothing);
-				rn.CanCancel = false;
-				rn.Description = "Choose a card to upgrade.";
-				SelectCardInteraction interaction2 = rn;
+				SelectCardInteraction interaction2 = new SelectCardInteraction(upgher, upgher, base.GameRun.BaseDeck.Where((Card card) => card.CanUpgrade), SelectedCardHandling.DoNothing);
+				interaction2.CanCancel = false;
+				interaction2.Description = "Choose a card to upgrade.";
 				yield return base.GameRun.InteractionViewer.View(interaction2);
 				if (!interaction2.IsCanceled)
 				{
@@ -370,10 +365,9 @@ namespace StagePractice.JadeBoxes
 					remover = remover + 2;
 				}
 				// Cards marked unremovable are left out of the choices.
-				SelectCardInteraction rp = new SelectCardInteraction(remover, remover, base.GameRun.BaseDeckWithOutUnremovable, SelectedCardHandling.DoNothing);
-				rp.CanCancel = false;
-				rp.Description = "Choose a card to remove.";
-				SelectCardInteraction interaction3 = rp;
+				SelectCardInteraction interaction3 = new SelectCardInteraction(remover, remover, base.GameRun.BaseDeckWithOutUnremovable, SelectedCardHandling.DoNothing);
+				interaction3.CanCancel = false;
+				interaction3.Description = "Choose a card to remove.";
 				yield return base.GameRun.InteractionViewer.View(interaction3);
 				if (!interaction3.IsCanceled)
 				{
