@@ -107,7 +107,6 @@ namespace StagePractice.JadeBoxes
                             break;
                     }
                 }
-                ;
             }
             int num = 1;
             for (int i = 1; i < 4; i++)
@@ -245,7 +244,6 @@ namespace StagePractice.JadeBoxes
                             break;
 
                     }
-                    ;
 
                 }
                 // final always holds exactly three exhibits: one plus two in the first round,
