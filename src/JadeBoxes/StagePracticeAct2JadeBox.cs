@@ -56,61 +56,61 @@ namespace StagePractice.JadeBoxes
             List<Type> shiningO = new();
             // Exhibit types are walked by descending config Index, so each list holds types in
             // that order; the order feeds Sample, which draws from DebutRng.
-            foreach (var Act in from tc in Library.EnumerateExhibitTypes()
+            foreach (var exhibitType in from tc in Library.EnumerateExhibitTypes()
                                 orderby tc.Item2.Index descending
                                 select tc)
             {
                 // Owned shining exhibits of the four named characters other than the current
                 // player go to shiningO; shining exhibits owned by anyone else are skipped
                 // entirely.
-                if (Act.Item2.Rarity == Rarity.Shining && Act.Item2.Owner != null && Act.Item2.Owner != base.GameRun.Player.Id &&
-                    (Act.Item2.Owner == "Reimu" || Act.Item2.Owner == "Marisa" || Act.Item2.Owner == "Sakuya" || Act.Item2.Owner == "Cirno"))
+                if (exhibitType.Item2.Rarity == Rarity.Shining && exhibitType.Item2.Owner != null && exhibitType.Item2.Owner != base.GameRun.Player.Id &&
+                    (exhibitType.Item2.Owner == "Reimu" || exhibitType.Item2.Owner == "Marisa" || exhibitType.Item2.Owner == "Sakuya" || exhibitType.Item2.Owner == "Cirno"))
                 {
-                    shiningO.Add(Act.Item1);
+                    shiningO.Add(exhibitType.Item1);
                     continue;
                 }
-                else if (Act.Item2.Rarity == Rarity.Shining && Act.Item2.Owner == null)
+                else if (exhibitType.Item2.Rarity == Rarity.Shining && exhibitType.Item2.Owner == null)
                 {
-                    switch (Act.Item2.BaseManaColor)
+                    switch (exhibitType.Item2.BaseManaColor)
                     {
                         case ManaColor.White:
                             {
-                                shiningW.Add(Act.Item1);
+                                shiningW.Add(exhibitType.Item1);
                                 break;
                             }
                         case ManaColor.Blue:
                             {
-                                shiningU.Add(Act.Item1);
+                                shiningU.Add(exhibitType.Item1);
                                 break;
                             }
                         case ManaColor.Black:
                             {
-                                shiningB.Add(Act.Item1);
+                                shiningB.Add(exhibitType.Item1);
                                 break;
                             }
                         case ManaColor.Red:
                             {
-                                shiningR.Add(Act.Item1);
+                                shiningR.Add(exhibitType.Item1);
                                 break;
                             }
                         case ManaColor.Green:
                             {
-                                shiningG.Add(Act.Item1);
+                                shiningG.Add(exhibitType.Item1);
                                 break;
                             }
                         case ManaColor.Colorless:
                             {
-                                shiningC.Add(Act.Item1);
+                                shiningC.Add(exhibitType.Item1);
                                 break;
                             }
                         case ManaColor.Philosophy:
                             {
-                                shiningP.Add(Act.Item1);
+                                shiningP.Add(exhibitType.Item1);
                                 break;
                             }
                         default:
                             {
-                                shiningX.Add(Act.Item1);
+                                shiningX.Add(exhibitType.Item1);
                                 break;
                             }
                     }
@@ -135,19 +135,19 @@ namespace StagePractice.JadeBoxes
                 // Colour weights: a colour already present in final drops to 0.0001, so the two
                 // extra picks almost never repeat the colour of the owned exhibit, e.g. a red
                 // final[0] leaves red at 0.0001 against 1 for the other seven.
-                UniqueRandomPool<int> oc = new UniqueRandomPool<int>();
-                oc.Add(0, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.White) ? 0.0001f : 1f);
-                oc.Add(1, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Blue) ? 0.0001f : 1f);
-                oc.Add(2, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Black) ? 0.0001f : 1f);
-                oc.Add(3, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Red) ? 0.0001f : 1f);
-                oc.Add(4, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Green) ? 0.0001f : 1f);
-                oc.Add(5, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Colorless) ? 0.0001f : 1f);
-                oc.Add(6, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Philosophy) ? 0.0001f : 1f);
-                oc.Add(7, (final.Any((Exhibit e) => e.Config.BaseManaColor == null)) ? 0.0001f : 1f);
+                UniqueRandomPool<int> colorPool = new UniqueRandomPool<int>();
+                colorPool.Add(0, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.White) ? 0.0001f : 1f);
+                colorPool.Add(1, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Blue) ? 0.0001f : 1f);
+                colorPool.Add(2, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Black) ? 0.0001f : 1f);
+                colorPool.Add(3, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Red) ? 0.0001f : 1f);
+                colorPool.Add(4, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Green) ? 0.0001f : 1f);
+                colorPool.Add(5, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Colorless) ? 0.0001f : 1f);
+                colorPool.Add(6, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Philosophy) ? 0.0001f : 1f);
+                colorPool.Add(7, (final.Any((Exhibit e) => e.Config.BaseManaColor == null)) ? 0.0001f : 1f);
                 // Draws all eight indices without replacement in weighted order, then drops each
                 // colour whose list holds no exhibit the player lacks; only the first two of the rest
                 // are used when i == 1, the first three otherwise.
-                int[] selection = oc.SampleMany(base.GameRun.DebutRng, 8, true)
+                int[] selection = colorPool.SampleMany(base.GameRun.DebutRng, 8, true)
                     .Where((int c) => new[] { shiningW, shiningU, shiningB, shiningR, shiningG, shiningC, shiningP, shiningX }[c]
                         .Any((Type t) => !base.GameRun.Player.Exhibits.Any((Exhibit e) => e.GetType() == t))).ToArray();
                 // i == 1 gives two picks, so final ends with three exhibits, matching the three
@@ -302,20 +302,20 @@ namespace StagePractice.JadeBoxes
             yield return new WaitUntil(() => count == 2);
             // NextInt(0, 0) adds nothing, so this grants exactly two elite exhibits from the
             // current stage, though it still advances DebutRng.
-            for (int i2 = 0; i2 < 2 + base.GameRun.DebutRng.NextInt(0, 0); i2++)
+            for (int i = 0; i < 2 + base.GameRun.DebutRng.NextInt(0, 0); i++)
             {
                 yield return base.GameRun.GainExhibitRunner(base.GameRun.CurrentStage.GetEliteEnemyExhibit(), false, null);
             }
             yield return base.GameRun.GainExhibitRunner(Library.CreateExhibit<WaijieYanjing>());
             // Six card picks of three cards each, rolled with enemy-card rarity weights; CanCancel
             // false forces a choice every time.
-            for (int i3 = 0; i3 < 6 + base.GameRun.DebutRng.NextInt(0, 0); i3++)
+            for (int i = 0; i < 6 + base.GameRun.DebutRng.NextInt(0, 0); i++)
             {
                 // Uses CardRng, not DebutRng, so these rolls follow the run's normal card
                 // sequence.
-                Card[] array = base.GameRun.RollCards(base.GameRun.CardRng, new CardWeightTable(RarityWeightTable.EnemyCard, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot), 3);
-                base.GameRun.UpgradeNewDeckCardOnFlags(array);
-                MiniSelectCardInteraction miniSelectCardInteraction = new MiniSelectCardInteraction(array)
+                Card[] cardRoll = base.GameRun.RollCards(base.GameRun.CardRng, new CardWeightTable(RarityWeightTable.EnemyCard, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot), 3);
+                base.GameRun.UpgradeNewDeckCardOnFlags(cardRoll);
+                MiniSelectCardInteraction miniSelectCardInteraction = new MiniSelectCardInteraction(cardRoll)
                 {
                     Source = this,
                     CanCancel = false
@@ -325,11 +325,11 @@ namespace StagePractice.JadeBoxes
                 yield return new WaitForSeconds(0.5f);
             }
             // One extra pick from rare-only cards.
-            for (int num = 0; num < 1; num++)
+            for (int i = 0; i < 1; i++)
             {
-                var array = base.GameRun.RollCards(base.GameRun.CardRng, new CardWeightTable(RarityWeightTable.OnlyRare, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot), 3);
-                base.GameRun.UpgradeNewDeckCardOnFlags(array);
-                MiniSelectCardInteraction miniSelectCardInteraction = new MiniSelectCardInteraction(array)
+                var cardRoll = base.GameRun.RollCards(base.GameRun.CardRng, new CardWeightTable(RarityWeightTable.OnlyRare, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot), 3);
+                base.GameRun.UpgradeNewDeckCardOnFlags(cardRoll);
+                MiniSelectCardInteraction miniSelectCardInteraction = new MiniSelectCardInteraction(cardRoll)
                 {
                     Source = this,
                     CanCancel = false
@@ -348,12 +348,12 @@ namespace StagePractice.JadeBoxes
             {
                 // Transform count is 1, or 3 when the player holds ShijieSuipian; selection min
                 // and max are equal, so the player must choose exactly that many.
-                int trrng = base.GameRun.DebutRng.NextInt(1, 1);
+                int transformCardCnt = base.GameRun.DebutRng.NextInt(1, 1);
                 if (base.GameRun.Player.HasExhibit<ShijieSuipian>())
                 {
-                    trrng += 2;
+                    transformCardCnt += 2;
                 }
-                SelectCardInteraction selectCardInteraction = new SelectCardInteraction(trrng, trrng, base.GameRun.BaseDeckWithOutUnremovable)
+                SelectCardInteraction selectCardInteraction = new SelectCardInteraction(transformCardCnt, transformCardCnt, base.GameRun.BaseDeckWithOutUnremovable)
                 {
                     CanCancel = false,
                     Description = "Choose a card to transform."
@@ -361,21 +361,21 @@ namespace StagePractice.JadeBoxes
                 yield return base.GameRun.InteractionViewer.View(selectCardInteraction);
                 if (!selectCardInteraction.IsCanceled)
                 {
-                    List<Card> list2 = new();
+                    List<Card> transformCards = new();
                     foreach (var card in selectCardInteraction.SelectedCards)
                     {
                         // One replacement per chosen card, rolled with elite-card rarity weights
                         // on GameRunEventRng, so the deck size stays the same.
-                        list2.Add(base.GameRun.RollTransformCard(base.GameRun.GameRunEventRng, new CardWeightTable(RarityWeightTable.EliteCard, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot)));
+                        transformCards.Add(base.GameRun.RollTransformCard(base.GameRun.GameRunEventRng, new CardWeightTable(RarityWeightTable.EliteCard, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot)));
                     }
                     // Old cards are removed before replacements are added.
                     base.GameRun.RemoveDeckCards(selectCardInteraction.SelectedCards, true);
-                    base.GameRun.AddDeckCards(list2, true);
+                    base.GameRun.AddDeckCards(transformCards, true);
                 }
                 yield return new WaitForSeconds(0.5f);
-                int uprng = base.GameRun.DebutRng.NextInt(2, 2);
+                int upgradeCardCnt = base.GameRun.DebutRng.NextInt(2, 2);
                 // Exactly two upgradable cards must be chosen from the base deck.
-                SelectCardInteraction selectCardInteraction2 = new SelectCardInteraction(uprng, uprng, base.GameRun.BaseDeck.Where((Card card) => card.CanUpgrade))
+                SelectCardInteraction selectCardInteraction2 = new SelectCardInteraction(upgradeCardCnt, upgradeCardCnt, base.GameRun.BaseDeck.Where((Card card) => card.CanUpgrade))
                 {
                     CanCancel = false,
                     Description = "Choose a card to upgrade."
@@ -387,12 +387,12 @@ namespace StagePractice.JadeBoxes
                 }
                 yield return new WaitForSeconds(0.5f);
                 // Removal count is 1, or 3 with HouhuMen.
-                int rerng = base.GameRun.DebutRng.NextInt(1, 1);
+                int removeCardCnt = base.GameRun.DebutRng.NextInt(1, 1);
                 if (base.GameRun.Player.HasExhibit<HouhuMen>())
                 {
-                    rerng += 2;
+                    removeCardCnt += 2;
                 }
-                SelectCardInteraction selectCardInteraction3 = new SelectCardInteraction(rerng, rerng, base.GameRun.BaseDeckWithOutUnremovable)
+                SelectCardInteraction selectCardInteraction3 = new SelectCardInteraction(removeCardCnt, removeCardCnt, base.GameRun.BaseDeckWithOutUnremovable)
                 {
                     CanCancel = false,
                     Description = "Choose a card to remove."
