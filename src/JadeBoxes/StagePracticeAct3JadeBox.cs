@@ -101,7 +101,7 @@ namespace StagePractice.JadeBoxes
 
 			// Starts at 1 and rises once per reward round, so it reaches 3 only after both rounds
 			// are done.
-			int result = 1;
+			int round = 1;
 			for (int y = 1; y < 3; y++)
 			{
 				var outputL = new List<Exhibit>();
@@ -112,32 +112,32 @@ namespace StagePractice.JadeBoxes
 					outputL.Add(Olist.Where(e => e.Owner != base.GameRun.Player).Sample(base.GameRun.DebutRng));
 				}
 
-				var rpw = new UniqueRandomPool<int>();
+				var colorPool = new UniqueRandomPool<int>();
 				// Colours already in this round's offer get a near-zero weight, so they are almost
 				// always placed after the fresh colours.
-				rpw.Add(0, outputL.Any(e => e.Config.BaseManaColor == ManaColor.White) ? 0.0001f : 1f);
-				rpw.Add(1, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Blue) ? 0.0001f : 1f);
-				rpw.Add(2, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Black) ? 0.0001f : 1f);
-				rpw.Add(3, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Red) ? 0.0001f : 1f);
-				rpw.Add(4, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Green) ? 0.0001f : 1f);
-				rpw.Add(5, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Colorless) ? 0.0001f : 1f);
-				rpw.Add(6, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Philosophy) ? 0.0001f : 1f);
-				rpw.Add(7, outputL.Any(e => e.Config.BaseManaColor == null) ? 0.0001f : 1f);
+				colorPool.Add(0, outputL.Any(e => e.Config.BaseManaColor == ManaColor.White) ? 0.0001f : 1f);
+				colorPool.Add(1, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Blue) ? 0.0001f : 1f);
+				colorPool.Add(2, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Black) ? 0.0001f : 1f);
+				colorPool.Add(3, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Red) ? 0.0001f : 1f);
+				colorPool.Add(4, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Green) ? 0.0001f : 1f);
+				colorPool.Add(5, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Colorless) ? 0.0001f : 1f);
+				colorPool.Add(6, outputL.Any(e => e.Config.BaseManaColor == ManaColor.Philosophy) ? 0.0001f : 1f);
+				colorPool.Add(7, outputL.Any(e => e.Config.BaseManaColor == null) ? 0.0001f : 1f);
 
 				// Drawing all eight colour slots without repeats gives a random colour order, less
 				// the colours whose pool holds no relic the player lacks; the loop below takes only
 				// the first two or three, so one round never offers two relics of the same colour.
-				var result2trng = rpw.SampleMany(base.GameRun.DebutRng, 8, true)
+				var selection = colorPool.SampleMany(base.GameRun.DebutRng, 8, true)
 					.Where(c => new[] { shiningW, shiningU, shiningB, shiningR, shiningG, shiningC, shiningP, shiningX }[c]
 						.Any(t => !base.GameRun.Player.Exhibits.Any(e => e.GetType() == t))).ToArray();
 
 				// The first round already holds one relic from another character, so it needs two
 				// more; the second needs three. Either way the offer has exactly three, which the
 				// three reward lines below index.
-				var num = (y == 1 ? 2 : 3);
-				for (int td = 0; td < num; td++)
+				var count = (y == 1 ? 2 : 3);
+				for (int j = 0; j < count; j++)
 				{
-					switch (result2trng[td])
+					switch (selection[j])
 					{
 						case 0:
 							var Wlist = shiningW.Select(t => Library.CreateExhibit(t));
@@ -146,7 +146,7 @@ namespace StagePractice.JadeBoxes
 							{
 								// Stepping back retries the same slot with the same colour, so an
 								// already-owned relic is rerolled rather than skipped.
-								td--;
+								j--;
 							}
 							else
 							{
@@ -158,7 +158,7 @@ namespace StagePractice.JadeBoxes
 							var shiningUsample = Ulist.Sample(base.GameRun.DebutRng);
 							if (base.GameRun.Player.Exhibits.Any(e => e.Id == shiningUsample.Id))
 							{
-								td--;
+								j--;
 							}
 							else
 							{
@@ -170,7 +170,7 @@ namespace StagePractice.JadeBoxes
 							var shiningBsample = Blist.Sample(base.GameRun.DebutRng);
 							if (base.GameRun.Player.Exhibits.Any(e => e.Id == shiningBsample.Id))
 							{
-								td--;
+								j--;
 							}
 							else
 							{
@@ -182,7 +182,7 @@ namespace StagePractice.JadeBoxes
 							var shiningRsample = Rlist.Sample(base.GameRun.DebutRng);
 							if (base.GameRun.Player.Exhibits.Any(e => e.Id == shiningRsample.Id))
 							{
-								td--;
+								j--;
 							}
 							else
 							{
@@ -194,7 +194,7 @@ namespace StagePractice.JadeBoxes
 							var shiningGsample = Glist.Sample(base.GameRun.DebutRng);
 							if (base.GameRun.Player.Exhibits.Any(e => e.Id == shiningGsample.Id))
 							{
-								td--;
+								j--;
 							}
 							else
 							{
@@ -206,7 +206,7 @@ namespace StagePractice.JadeBoxes
 							var shiningCsample = Clist.Sample(base.GameRun.DebutRng);
 							if (base.GameRun.Player.Exhibits.Any(e => e.Id == shiningCsample.Id))
 							{
-								td--;
+								j--;
 							}
 							else
 							{
@@ -218,7 +218,7 @@ namespace StagePractice.JadeBoxes
 							var shiningPsample = Plist.Sample(base.GameRun.DebutRng);
 							if (base.GameRun.Player.Exhibits.Any(e => e.Id == shiningPsample.Id))
 							{
-								td--;
+								j--;
 							}
 							else
 							{
@@ -230,7 +230,7 @@ namespace StagePractice.JadeBoxes
 							var shiningXsample = Xlist.Sample(base.GameRun.DebutRng);
 							if (base.GameRun.Player.Exhibits.Any(e => e.Id == shiningXsample.Id))
 							{
-								td--;
+								j--;
 							}
 							else
 							{
@@ -263,18 +263,18 @@ namespace StagePractice.JadeBoxes
 				// Taking a reward can open the card panel; the next round waits for it to close
 				// too.
 				yield return new WaitUntil(() => !UiManager.GetPanel<ShowCardsPanel>().IsVisible);
-				result++;
+				round++;
 			}
-			yield return new WaitUntil(() => result == 3);
+			yield return new WaitUntil(() => round == 3);
 
-			for (int num = 0; num < 4 + base.GameRun.DebutRng.NextInt(0, 1); num++)
+			for (int i = 0; i < 4 + base.GameRun.DebutRng.NextInt(0, 1); i++)
 			{
 				yield return base.GameRun.GainExhibitRunner(base.GameRun.CurrentStage.GetEliteEnemyExhibit());
 			}
 
 			yield return base.GameRun.GainExhibitRunner(Library.CreateExhibit<WaijieYouxiji>());
 
-			for (int nr = 0; nr < 9 + base.GameRun.DebutRng.NextInt(0, 1); nr++)
+			for (int i = 0; i < 9 + base.GameRun.DebutRng.NextInt(0, 1); i++)
 			{
 				// Cards use the card stream and the enemy-card rarity table; each pick shows three
 				// and must take one.
@@ -292,7 +292,7 @@ namespace StagePractice.JadeBoxes
 				// The short pause separates one pick window from the next.
 				yield return new WaitForSeconds(0.5f);
 			}
-			for (int nn = 0; nn < 2; nn++)
+			for (int i = 0; i < 2; i++)
 			{
 				// Two further picks use only rare cards.
 				Card[] cards2 = base.GameRun.RollCards(base.GameRun.CardRng, new CardWeightTable(RarityWeightTable.OnlyRare, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot), 3);
@@ -312,42 +312,42 @@ namespace StagePractice.JadeBoxes
 			// Shop tool cards are added directly with no choice.
 			base.GameRun.AddDeckCards(base.GameRun.CurrentStage.GetShopToolCards(1 + base.GameRun.DebutRng.NextInt(0, 1)), false);
 
-			var bdl = base.GameRun.BaseDeck.ToList();
+			var baseDeck = base.GameRun.BaseDeck.ToList();
 
 			// With an empty deck, transform, upgrade and removal are all skipped.
-			if (bdl.Count > 0)
+			if (baseDeck.Count > 0)
 			{
 				// This relic grants two extra transforms.
-				int richer = base.GameRun.DebutRng.NextInt(1, 2);
+				int transformCardCnt = base.GameRun.DebutRng.NextInt(1, 2);
 				if (base.GameRun.Player.HasExhibit<ShijieSuipian>())
 				{
-					richer = richer + 2;
+					transformCardCnt = transformCardCnt + 2;
 				}
-				SelectCardInteraction interaction = new SelectCardInteraction(richer, richer, base.GameRun.BaseDeckWithOutUnremovable, SelectedCardHandling.DoNothing);
+				SelectCardInteraction interaction = new SelectCardInteraction(transformCardCnt, transformCardCnt, base.GameRun.BaseDeckWithOutUnremovable, SelectedCardHandling.DoNothing);
 				interaction.CanCancel = false;
 				interaction.Description = "Choose a card to transform.";
 				yield return base.GameRun.InteractionViewer.View(interaction);
 				if (!interaction.IsCanceled)
 				{
-					var outputL2 = new List<Card>();
+					var transformCards = new List<Card>();
 					foreach (Card card in interaction.SelectedCards)
 					{
 						// Replacements are rolled from the elite-card table, one per selected
 						// card, before the selection is removed.
-						outputL2.Add(base.GameRun.RollTransformCard(base.GameRun.GameRunEventRng, new CardWeightTable(RarityWeightTable.EliteCard, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot), false));
+						transformCards.Add(base.GameRun.RollTransformCard(base.GameRun.GameRunEventRng, new CardWeightTable(RarityWeightTable.EliteCard, OwnerWeightTable.Valid, CardTypeWeightTable.CanBeLoot), false));
 					}
 					// Removal comes first and the replacements are added after, so the new cards
 					// are never among the ones removed.
 					base.GameRun.RemoveDeckCards(interaction.SelectedCards, true);
-					base.GameRun.AddDeckCards(outputL2, true);
+					base.GameRun.AddDeckCards(transformCards, true);
 				}
 
 				yield return new WaitForSeconds(0.5f);
 
-				int upgher = base.GameRun.DebutRng.NextInt(4, 5);
+				int upgradeCardCnt = base.GameRun.DebutRng.NextInt(4, 5);
 				// Only cards that can still be upgraded are offered, and the player must pick the
 				// full count.
-				SelectCardInteraction interaction2 = new SelectCardInteraction(upgher, upgher, base.GameRun.BaseDeck.Where((Card card) => card.CanUpgrade), SelectedCardHandling.DoNothing);
+				SelectCardInteraction interaction2 = new SelectCardInteraction(upgradeCardCnt, upgradeCardCnt, base.GameRun.BaseDeck.Where((Card card) => card.CanUpgrade), SelectedCardHandling.DoNothing);
 				interaction2.CanCancel = false;
 				interaction2.Description = "Choose a card to upgrade.";
 				yield return base.GameRun.InteractionViewer.View(interaction2);
@@ -358,14 +358,14 @@ namespace StagePractice.JadeBoxes
 
 				yield return new WaitForSeconds(0.5f);
 
-				int remover = base.GameRun.DebutRng.NextInt(2, 3);
+				int removeCardCnt = base.GameRun.DebutRng.NextInt(2, 3);
 				// This relic grants two extra removals.
 				if (base.GameRun.Player.HasExhibit<HouhuMen>())
 				{
-					remover = remover + 2;
+					removeCardCnt = removeCardCnt + 2;
 				}
 				// Cards marked unremovable are left out of the choices.
-				SelectCardInteraction interaction3 = new SelectCardInteraction(remover, remover, base.GameRun.BaseDeckWithOutUnremovable, SelectedCardHandling.DoNothing);
+				SelectCardInteraction interaction3 = new SelectCardInteraction(removeCardCnt, removeCardCnt, base.GameRun.BaseDeckWithOutUnremovable, SelectedCardHandling.DoNothing);
 				interaction3.CanCancel = false;
 				interaction3.Description = "Choose a card to remove.";
 				yield return base.GameRun.InteractionViewer.View(interaction3);
