@@ -108,7 +108,7 @@ namespace StagePractice.JadeBoxes
                     }
                 }
             }
-            int num = 1;
+            int round = 1;
             for (int i = 1; i < 4; i++)
             {
                 List<Exhibit> final = new List<Exhibit>();
@@ -121,22 +121,22 @@ namespace StagePractice.JadeBoxes
                     final.Add(Olist.Where(e => e.Owner != GameRun.Player).Sample(GameRun.DebutRng));
                 }
 
-                UniqueRandomPool<int> orginalColor = new UniqueRandomPool<int>();
+                UniqueRandomPool<int> colorPool = new UniqueRandomPool<int>();
                 // A color already present in final gets weight 0.0001 instead of 1. It then almost
                 // always sorts last in the sampled order, which keeps the offered colors different
                 // from it.
-                orginalColor.Add(0, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.White) ? 0.0001f : 1f);
-                orginalColor.Add(1, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Blue) ? 0.0001f : 1f);
-                orginalColor.Add(2, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Black) ? 0.0001f : 1f);
-                orginalColor.Add(3, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Red) ? 0.0001f : 1f);
-                orginalColor.Add(4, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Green) ? 0.0001f : 1f);
-                orginalColor.Add(5, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Colorless) ? 0.0001f : 1f);
-                orginalColor.Add(6, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Philosophy) ? 0.0001f : 1f);
-                orginalColor.Add(7, final.Any((Exhibit e) => e.Config.BaseManaColor == null) ? 0.0001f : 1f);
+                colorPool.Add(0, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.White) ? 0.0001f : 1f);
+                colorPool.Add(1, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Blue) ? 0.0001f : 1f);
+                colorPool.Add(2, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Black) ? 0.0001f : 1f);
+                colorPool.Add(3, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Red) ? 0.0001f : 1f);
+                colorPool.Add(4, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Green) ? 0.0001f : 1f);
+                colorPool.Add(5, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Colorless) ? 0.0001f : 1f);
+                colorPool.Add(6, final.Any((Exhibit e) => e.Config.BaseManaColor == ManaColor.Philosophy) ? 0.0001f : 1f);
+                colorPool.Add(7, final.Any((Exhibit e) => e.Config.BaseManaColor == null) ? 0.0001f : 1f);
                 // Draws all eight color indices without repeats, so selection is a weighted random
                 // ordering, less the colors whose pool holds no exhibit the player lacks. Only the
                 // first two or three entries are used.
-                int[] selection = orginalColor.SampleMany(GameRun.DebutRng, 8, true)
+                int[] selection = colorPool.SampleMany(GameRun.DebutRng, 8, true)
                     .Where(c => new[] { shiningW, shiningU, shiningB, shiningR, shiningG, shiningC, shiningP, shiningX }[c]
                         .Any(t => !GameRun.Player.Exhibits.Any(e => e.GetType() == t))).ToArray();
                 for (int j = 0, count = (i == 1) ? 2 : 3; j < count; j++)
@@ -276,10 +276,10 @@ namespace StagePractice.JadeBoxes
                 // Also waits for any card display that taking an exhibit may open before starting
                 // the next round.
                 yield return new WaitUntil(() => !UiManager.GetPanel<ShowCardsPanel>().IsVisible);
-                // num reaches 4 after the third round, which the wait below checks.
-                num++;
+                // round reaches 4 after the third round, which the wait below checks.
+                round++;
             }
-            yield return new WaitUntil(() => num == 4);
+            yield return new WaitUntil(() => round == 4);
             // Grants six elite-enemy exhibits from the current stage, plus a random extra drawn
             // from DebutRng.
             for (int i = 0, count = 6 + GameRun.DebutRng.NextInt(0, 2); i < count; i++)
